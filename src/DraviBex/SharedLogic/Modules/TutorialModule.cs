@@ -62,7 +62,7 @@ namespace DraviBex.SharedLogic.Modules
         [SharedCommand]
         internal void SetLookedAtCareerGoals()     { State.LookedAtCareerGoals     = true; }
 
-        internal void Migrate()
+        internal override void Migrate()
         {
             if (State.Version == 0)
             {
