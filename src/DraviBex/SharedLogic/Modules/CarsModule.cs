@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using MessagePack;
-using DraviBex.Serialization;
 using DraviBex.SharedLogicBase;
 using UnityDI;
 
