@@ -11,7 +11,7 @@ using Xunit;
 namespace DesertWars.SharedLogic.Tests
 {
     /// <summary>
-    /// One test for each job in JOBS.md, in its order.
+    /// One test for each job the logic sets out to do: start and keep, then each module's job in turn.
     /// </summary>
     public class JobTests
     {

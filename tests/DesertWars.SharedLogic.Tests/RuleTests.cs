@@ -112,6 +112,21 @@ namespace DesertWars.SharedLogic.Tests
         }
 
         [Fact]
+        public void Chests_RandomAmountRewardReturnsTheTokensGiven()
+        {
+            var core = Game.Start();
+            core.GetModule<RandomModule>().State.Seed = 1;
+            core.Money().Real = 1000;
+            var rocketRewards = new List<ChestsRewardDef>();
+            for (var i = 0; i < 20; i++)
+                rocketRewards.AddRange(((List<ChestsRewardDef>)core.Process(new DesertWarsChestModule_BuyChestByTag { chestTag = "chest_common" }, T0)).Where(r => r.ItemId == "Rocket"));
+
+            // Some draw lands above the minimum of 5.
+            Assert.True(core.Money().Tokens["Rocket"] > 5 * rocketRewards.Count);
+            Assert.Equal(core.Money().Tokens["Rocket"], rocketRewards.Sum(r => r.Amount));
+        }
+
+        [Fact]
         public void Chests_PlayerBelowEveryLevelVariantGetsAnException()
         {
             var core = Game.Start();

@@ -52,6 +52,7 @@ namespace DraviBex.SharedLogic.Modules
                     int max = rewardDef.MaxAmount / 5;
                     int rnd = _randomModule.RandomInt(min, max + 1) * 5;
                     _moneyModule.AddTokens(rewardDef.ItemId, rnd);
+                    rewardDef.Amount = rnd;
                     rewardDef.ItemType = "tokens";
                     break;
                 case "weapon_tokens_min":
