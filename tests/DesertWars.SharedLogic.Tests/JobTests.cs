@@ -221,6 +221,9 @@ namespace DesertWars.SharedLogic.Tests
             Assert.Equal("Vulcan_1", core.GetModule<WeaponsModule>().GetUpgrade("Vulcan").Id);
             Assert.Equal(30, core.GetModule<ExperienceModule>().State.Experience);
             Assert.Equal(1, core.GetModule<DesertWarsQuestsModule>().State.Progress["UpgradeGun"][""]);
+            // A repeated request after the upgrade was applied does nothing.
+            core.Process(new UpgradesModule_UseReadyUpgrade(), T0.AddMinutes(62));
+            Assert.Equal(30, core.GetModule<ExperienceModule>().State.Experience);
 
             core.Process(new UpgradesModule_BuyUpgrade { upgradeInfo = "Sedan_1" }, T0.AddHours(2));
             core.Money().Real = 30;

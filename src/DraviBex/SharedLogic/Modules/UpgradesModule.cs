@@ -175,6 +175,9 @@ namespace DraviBex.SharedLogic.Modules
         [SharedCommand]
         internal void UseReadyUpgrade()
         {
+            if (!CurrentUpgrade.HasValue)
+                return;
+
             UpgradeInfo info = CurrentUpgrade.Value;
             if (!IsUpgradeCompleted(CommandTimestamp))
                 return;
