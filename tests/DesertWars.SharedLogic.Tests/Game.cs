@@ -19,9 +19,10 @@ namespace DesertWars.SharedLogic.Tests
     {
         public static readonly DateTime T0 = new DateTime(2026, 12, 14, 10, 0, 0);
 
-        public static SharedLogicCore Start(byte[] savedState = null, GameSparksIapValidator validator = null)
+        public static SharedLogicCore Start(byte[] savedState = null, GameSparksIapValidator validator = null, Action<DesertWarsDefinitions> change = null)
         {
             var definitions = DesertWarsDefinitions.Load(Path.Combine(AppContext.BaseDirectory, "Definitions.json"));
+            change?.Invoke(definitions);
             return new SharedLogicCore(definitions, savedState, validator ?? new GameSparksIapValidator());
         }
 

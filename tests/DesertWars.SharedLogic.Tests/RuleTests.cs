@@ -98,6 +98,16 @@ namespace DesertWars.SharedLogic.Tests
         }
 
         [Fact]
+        public void BattleResults_ExperienceComesFromTheRowOfThePlayersLevel()
+        {
+            // A level past the last revenue row takes the last row, as the money does.
+            var core = Game.Start(change: d => d.Levels.Add(new LevelDef { Level = 3, Experience = 600 }));
+            core.GetModule<ExperienceModule>().State.Experience = 600;
+            core.Battle(T0, true);
+            Assert.Equal((670, 200), (core.GetModule<ExperienceModule>().State.Experience, core.Money().Ingame));
+        }
+
+        [Fact]
         public void Chests_ChosenRewardWeightModGoesBackToZeroAndTheOthersRise()
         {
             var core = Game.Start();
@@ -145,6 +155,15 @@ namespace DesertWars.SharedLogic.Tests
             // No weapon of rarity 0 stands at level 1, so the weapon with the fewest tokens gets them.
             core.Process(new DesertWarsChestModule_DebugGiveReward { rewardId = "reward_weapon_min_to_upgrade" }, T0);
             Assert.Equal((5, 10), (core.Money().Tokens["Vulcan"], core.Money().Tokens["ShotGun"]));
+        }
+
+        [Fact]
+        public void Chests_MaxTokensRewardSkipsCarsNotInGame()
+        {
+            SharedLogicSettings.IsDebug = true;
+            var core = Game.Start(change: d => d.Cars.Insert(0, new CarDef { Id = "Tank", Rarity = 0, IsInGame = false }));
+            core.Process(new DesertWarsChestModule_DebugGiveReward { rewardId = "reward_car_max" }, T0);
+            Assert.Equal((0, 5), (core.Money().Tokens.GetValueOrDefault("Tank"), core.Money().Tokens["Sedan"]));
         }
 
         [Fact]

@@ -188,7 +188,7 @@ namespace DraviBex.SharedLogic.Modules
                 _kingChestModule.AddStar();
 
                 _experienceModule.IncrementVictories();
-                _experienceModule.AddExperience(_battleRevenueDefsDict[_experienceModule.Level].VictoryExp);
+                _experienceModule.AddExperience(GetBattleRewardDef().VictoryExp);
                 _tutorialModule.SetFirstBattleFinished();
 
                 _gameStatisticsModule.ContinueWinStreak();
@@ -210,7 +210,7 @@ namespace DraviBex.SharedLogic.Modules
             else
             {
                 _experienceModule.IncrementLosses();
-                _experienceModule.AddExperience(_battleRevenueDefsDict[_experienceModule.Level].DefeatExp);
+                _experienceModule.AddExperience(GetBattleRewardDef().DefeatExp);
 
                 _gameStatisticsModule.ResetWinStreak();
                 var earnedChestMoney = GetBattleChestMoneyReward(isPremium);

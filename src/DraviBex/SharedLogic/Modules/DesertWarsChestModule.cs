@@ -135,7 +135,7 @@ namespace DraviBex.SharedLogic.Modules
                     int maxTokens = Int32.MinValue;
                     for (int i = 0; i < _carDefs.Count; i++)
                     {
-                        if (_carDefs[i].Rarity != rewardDef.Rarity)
+                        if (_carDefs[i].Rarity != rewardDef.Rarity || !_carDefs[i].IsInGame)
                             continue;
 
                         int tokens = _carsModule.TotalTokens(_carDefs[i].Id);
