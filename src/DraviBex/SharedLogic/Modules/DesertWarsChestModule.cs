@@ -216,7 +216,7 @@ namespace DraviBex.SharedLogic.Modules
 
                 if (givedReward != null)
                 {
-                    ChestsRewardDef r = givedRewards.FirstOrDefault(x => x.ItemId == givedReward.ItemId);
+                    ChestsRewardDef r = givedRewards.FirstOrDefault(x => x.ItemId == givedReward.ItemId && x.ItemType == givedReward.ItemType);
                     if (r != null)
                         r.Amount += givedReward.Amount;
                     else
