@@ -13,7 +13,7 @@ namespace DraviBex.SharedLogic.Modules
     {
         [GooglePageRef("BattleRevenues")]
         [Dependency]
-        private List<BattleRevenueDef> _battleRevenueDefsDict;
+        private List<BattleRevenueDef> _battleRevenueDefs;
 
         [Dependency]
         private MoneyModule _moneyModule;
@@ -238,18 +238,18 @@ namespace DraviBex.SharedLogic.Modules
         {
             var playerLevel = _experienceModule.Level;
 
-            var battleResultsDef = _battleRevenueDefsDict[_battleRevenueDefsDict.Count - 1];
-            for (var i = 0; i < _battleRevenueDefsDict.Count; i++)
+            var battleRevenueDef = _battleRevenueDefs[_battleRevenueDefs.Count - 1];
+            for (var i = 0; i < _battleRevenueDefs.Count; i++)
             {
-                var defById = _battleRevenueDefsDict[i];
-                if (defById.PlayerLevel == playerLevel)
+                var revenueDef = _battleRevenueDefs[i];
+                if (revenueDef.PlayerLevel == playerLevel)
                 {
-                    battleResultsDef = defById;
+                    battleRevenueDef = revenueDef;
                     break;
                 }
             }
 
-            return battleResultsDef;
+            return battleRevenueDef;
         }
 
         public int GetBattleRevenueIngame(bool isPremium)

@@ -185,7 +185,7 @@ namespace DraviBex.SharedLogic.Modules
         internal List<ChestsRewardDef> GiveChest(ChestDef chestDef)
         {
             IEnumerable<ChestsRewardPoolListDef> chestPools = RewardPoolListDefs.Where((x) => x.Tag == chestDef.PoolListId);
-            List<ChestsRewardDef> givedRewards = new List<ChestsRewardDef>();
+            List<ChestsRewardDef> givenRewards = new List<ChestsRewardDef>();
             foreach (ChestsRewardPoolListDef poolDef in chestPools)
             {
                 string poolId = poolDef.RewardPoolId;
@@ -212,18 +212,18 @@ namespace DraviBex.SharedLogic.Modules
                 State.PoolWeightMods[poolId][rewardId] = 0;
 
                 // giving reward
-                ChestsRewardDef givedReward = GiveRewardToPlayer(requestedReward);
+                ChestsRewardDef givenReward = GiveRewardToPlayer(requestedReward);
 
-                if (givedReward != null)
+                if (givenReward != null)
                 {
-                    ChestsRewardDef r = givedRewards.FirstOrDefault(x => x.ItemId == givedReward.ItemId && x.ItemType == givedReward.ItemType);
+                    ChestsRewardDef r = givenRewards.FirstOrDefault(x => x.ItemId == givenReward.ItemId && x.ItemType == givenReward.ItemType);
                     if (r != null)
-                        r.Amount += givedReward.Amount;
+                        r.Amount += givenReward.Amount;
                     else
-                        givedRewards.Add(givedReward);
+                        givenRewards.Add(givenReward);
                 }
             }
-            return givedRewards.OrderBy(r => r.ItemType == "ingame" ? 0 : 1).ToList();
+            return givenRewards.OrderBy(r => r.ItemType == "ingame" ? 0 : 1).ToList();
         }
 
         public ChestDef GetChestByTag(string chestTag)
@@ -249,7 +249,7 @@ namespace DraviBex.SharedLogic.Modules
             if (!SharedLogicSettings.IsDebug)
                 return;
 
-            ChestsRewardDef givedReward = GiveRewardToPlayer(_rewardDefs.First(r => r.Id == rewardId));
+            ChestsRewardDef givenReward = GiveRewardToPlayer(_rewardDefs.First(r => r.Id == rewardId));
         }
     }
 }

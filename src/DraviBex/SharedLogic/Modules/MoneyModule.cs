@@ -42,7 +42,7 @@ namespace DraviBex.SharedLogic.Modules
     public class MoneyModule : SharedLogicModule<MoneyModuleState>
     {
         [Dependency]
-        private Dictionary<string, BankCardsDef> _bankCardsDefs;
+        private Dictionary<string, BankCardsDef> _bankCardsDefsDict;
 
         internal void AddIngame(int amount)
         {
@@ -93,7 +93,7 @@ namespace DraviBex.SharedLogic.Modules
 
         internal void ProceedPack(string packId)
         {
-            var def = _bankCardsDefs[packId];
+            var def = _bankCardsDefsDict[packId];
             AddReal(def.Amount + def.FreeAmount);
         }
     }

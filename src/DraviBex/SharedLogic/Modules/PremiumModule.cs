@@ -26,7 +26,7 @@ namespace DraviBex.SharedLogic.Modules
     public class PremiumModule : SharedLogicModule<PremiumModuleState>
     {
         [Dependency]
-        private Dictionary<string, PremiumPackDef> _premiumPackDefs;
+        private Dictionary<string, PremiumPackDef> _premiumPackDefsDict;
 
         public bool SubscriptionCheck()
         {
@@ -39,7 +39,7 @@ namespace DraviBex.SharedLogic.Modules
         internal void OnBuyPremiumPackage(string packId)
         {
             var start = Math.Max(State.SubscriptionEndTimestamp, CommandTimestamp.Ticks);
-            State.SubscriptionEndTimestamp = start + TimeSpan.FromDays(_premiumPackDefs[packId].Days).Ticks;
+            State.SubscriptionEndTimestamp = start + TimeSpan.FromDays(_premiumPackDefsDict[packId].Days).Ticks;
         }
     }
 }

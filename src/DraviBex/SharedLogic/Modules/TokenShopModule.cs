@@ -81,25 +81,25 @@ namespace DraviBex.SharedLogic.Modules
             if (State.TokenShopSlots[slotId].IsBought)
                 return;
 
-            var defId = _tokenShopDefDict[State.TokenShopSlots[slotId].ItemDefId];
-            if (defId.Currency == ShopCurrency.Money)
+            var itemDef = _tokenShopDefDict[State.TokenShopSlots[slotId].ItemDefId];
+            if (itemDef.Currency == ShopCurrency.Money)
             {
-                if (_moneyModule.Buy(defId.Id, defId.Price, 0))
+                if (_moneyModule.Buy(itemDef.Id, itemDef.Price, 0))
                 {
                     State.TokenShopSlots[slotId].IsBought = true;
-                    _moneyModule.AddTokens(defId.ItemId, defId.Amount);
-                    _expModule.OnPurchaseItem(defId.ItemId);
+                    _moneyModule.AddTokens(itemDef.ItemId, itemDef.Amount);
+                    _expModule.OnPurchaseItem(itemDef.ItemId);
                     _questModule.IncrementQuestByType("BuyInCardsShop", 1);
                     OnTokenShopRefreshed.Schedule();
                 }
             }
             else
             {
-                if(_moneyModule.Buy(defId.Id, 0, defId.Price))
+                if(_moneyModule.Buy(itemDef.Id, 0, itemDef.Price))
                 {
                     State.TokenShopSlots[slotId].IsBought = true;
-                    _moneyModule.AddTokens(defId.ItemId, defId.Amount);
-                    _expModule.OnPurchaseItem(defId.ItemId);
+                    _moneyModule.AddTokens(itemDef.ItemId, itemDef.Amount);
+                    _expModule.OnPurchaseItem(itemDef.ItemId);
                     _questModule.IncrementQuestByType("BuyInCardsShop", 1);
                     OnTokenShopRefreshed.Schedule();
                 }

@@ -108,9 +108,9 @@ namespace DraviBex.SharedLogic.Modules
         [Dependency]
         Dictionary<string, WeaponDef> _weaponDefsDict;
         [Dependency]
-        Dictionary<string, CarUpgradeDef> _carUpgradeDefs;
+        Dictionary<string, CarUpgradeDef> _carUpgradeDefsDict;
         [Dependency]
-        Dictionary<string, WeaponUpgradeDef> _weaponUpgradeDefs;
+        Dictionary<string, WeaponUpgradeDef> _weaponUpgradeDefsDict;
         [Dependency]
         DesertWarsQuestsModule _questModule;
         [Dependency]
@@ -207,7 +207,7 @@ namespace DraviBex.SharedLogic.Modules
                 _questModule.IncrementQuestByTypeAndParam("UpgradeWeaponToLevel", info.Def.ItemId, info.Def.Level + 1);
             }
 
-            OnFinishUpdate(info);
+            OnFinishUpgrade(info);
         }
 
         void InstallUpgradeNow(UpgradeInfo info)
@@ -230,7 +230,7 @@ namespace DraviBex.SharedLogic.Modules
             }
         }
 
-        void OnFinishUpdate(UpgradeInfo info)
+        void OnFinishUpgrade(UpgradeInfo info)
         {
             OnUpgradeFinished.Schedule(info);
         }
@@ -297,11 +297,11 @@ namespace DraviBex.SharedLogic.Modules
 
         UpgradeDef GetUpgradeDefById(string id)
         {
-            if (_carUpgradeDefs.ContainsKey(id))
-                return _carUpgradeDefs[id];
+            if (_carUpgradeDefsDict.ContainsKey(id))
+                return _carUpgradeDefsDict[id];
 
-            if (_weaponUpgradeDefs.ContainsKey(id))
-                return _weaponUpgradeDefs[id];
+            if (_weaponUpgradeDefsDict.ContainsKey(id))
+                return _weaponUpgradeDefsDict[id];
 
             throw new Exception("Upgrade '" + id + "' not found");
         }

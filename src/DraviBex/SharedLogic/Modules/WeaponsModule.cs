@@ -22,7 +22,7 @@ namespace DraviBex.SharedLogic.Modules
 		
 		[Dependency] private Dictionary<string, WeaponUpgradeDef> _weaponUpgradeDefsDict;
 		[Dependency] private Dictionary<string, WeaponDef> _weaponDefsDict;
-		[Dependency] private Dictionary<string, CarDef> _carDefs;
+		[Dependency] private Dictionary<string, CarDef> _carDefsDict;
 		
 		[Dependency] private CarsModule _carsModule;
 		[Dependency] private MoneyModule _moneyModule;
