@@ -255,7 +255,6 @@ namespace DraviBex.SharedLogic.Modules
         public int GetBattleRevenueIngame(bool isPremium)
         {
             var rewardDef = GetBattleRewardDef();
-            var battleResult = State.BattleResult;
 
             var result = rewardDef.VictoryIngame;
 
@@ -288,12 +287,7 @@ namespace DraviBex.SharedLogic.Modules
 
         public int GetBattleRevenueReal()
         {
-            var battleRevenueDef = GetBattleRewardDef();
-            var battleResult = State.BattleResult;
-
-            var result = battleRevenueDef.VictoryReal;
-
-            return result;
+            return GetBattleRewardDef().VictoryReal;
         }
 
         [SharedCommand]

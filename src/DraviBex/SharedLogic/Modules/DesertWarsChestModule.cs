@@ -249,7 +249,7 @@ namespace DraviBex.SharedLogic.Modules
             if (!SharedLogicSettings.IsDebug)
                 return;
 
-            ChestsRewardDef givenReward = GiveRewardToPlayer(_rewardDefs.First(r => r.Id == rewardId));
+            GiveRewardToPlayer(_rewardDefs.First(r => r.Id == rewardId));
         }
     }
 }

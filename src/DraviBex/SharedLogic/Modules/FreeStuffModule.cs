@@ -193,8 +193,7 @@ namespace DraviBex.SharedLogic.Modules
         public TimeSpan RemainingToOpenTime(CooldownTypes type, DateTime currentTime)
         {
             DateTime start = new DateTime(GetLastTimeStamp(type) + GetCooldownInTicks(type));
-            TimeSpan timeLeftToOpen = start - currentTime;
-            return timeLeftToOpen;
+            return start - currentTime;
         }
 
         private BankCardsDef GetBankCardsDefByID(string id)
@@ -265,14 +264,12 @@ namespace DraviBex.SharedLogic.Modules
 
         public long GetCooldownInTicks(CooldownTypes type)
         {
-            var c = GetCooldown(type);
-            return c.Ticks;
+            return GetCooldown(type).Ticks;
         }
 
         public float GetCooldownInSeconds(CooldownTypes type)
         {
-            var c = GetCooldown(type);
-            return (float) c.TotalSeconds;
+            return (float) GetCooldown(type).TotalSeconds;
         }
 
         private long GetLastTimeStamp(CooldownTypes type)

@@ -65,7 +65,7 @@ namespace DraviBex.SharedLogic.Modules
                 }
 
                 State.CurrentChestOrderIndex = i + 1;
-                return _chestOrder[i].ChestTag;
+                return chestOrderDef.ChestTag;
             }
         }
 

@@ -312,7 +312,7 @@ namespace DraviBex.SharedLogic.Modules
                 return -1;
 
             var def = CurrentUpgrade.Value.Def;
-            return LordaraMathf.Max((int)(def.SpeedUpRealPrice * LordaraMathf.Clamp((float)RemainUpgradeTime(now).TotalSeconds * 1.0f / def.Duration, 0f, 1f)), 1);
+            return LordaraMathf.Max((int)(def.SpeedUpRealPrice * LordaraMathf.Clamp((float)RemainUpgradeTime(now).TotalSeconds / def.Duration, 0f, 1f)), 1);
         }
     }
     #endregion
