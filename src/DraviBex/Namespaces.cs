@@ -1,4 +1,4 @@
-// Namespaces that the first commit's files import and that nothing here fills.
+// Namespaces that the modules import and that nothing here fills.
 namespace DraviBex.Utils
 {
 }
